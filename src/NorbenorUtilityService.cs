@@ -30,8 +30,8 @@ namespace ServiceWrapper
                 }
             }
 
-            // Null here means no listed path exists; the caller treats that as failure.
-            if (proc.StartInfo.FileName != null)
+            // Empty here means no listed path exists; the caller treats that as failure.
+            if (!String.IsNullOrEmpty(proc.StartInfo.FileName))
             {
                 proc.Start();
                 return proc;
