@@ -10,6 +10,8 @@ namespace ServiceWrapper
     {
         private Timer timer = null;
         private static Process runserver;
+        // Held by CheckStatus and OnStop, so no check runs while the service stops.
+        private readonly Object sync = new Object();
 
         // return new process 
         private Process startAppHelper(String[] fileNames, String args)
@@ -63,12 +65,17 @@ namespace ServiceWrapper
         // Check the status (frequently) of the processes and start the apps if they are not running
         public void CheckStatus(Object stateInfo)
         {
-            if (runserver == null || runserver.HasExited)
+            lock (sync)
             {
-                // Cleared so startApp, which only launches when the field is null, starts a fresh
-                // process.
-                runserver = null;
-                startApp();
+                // No timer means the service has stopped, and a late check starts nothing.
+                if (this.timer != null && (runserver == null || runserver.HasExited))
+                {
+                    // Cleared so startApp, which only launches when the field is null, starts a fresh
+                    // process.
+                    runserver?.Dispose();
+                    runserver = null;
+                    startApp();
+                }
             }
 
         }
@@ -99,15 +106,19 @@ namespace ServiceWrapper
 
         protected override void OnStop()
         {
-            if (runserver != null && !runserver.HasExited)
+            lock (sync)
             {
-                runserver.Kill();
-            }
-            runserver = null;
-            if (this.timer != null)
-            {
-                this.timer.Dispose();
-                this.timer = null;
+                if (runserver != null && !runserver.HasExited)
+                {
+                    runserver.Kill();
+                }
+                runserver?.Dispose();
+                runserver = null;
+                if (this.timer != null)
+                {
+                    this.timer.Dispose();
+                    this.timer = null;
+                }
             }
         }
     }
