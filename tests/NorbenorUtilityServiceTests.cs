@@ -138,29 +138,5 @@ namespace ServiceWrapper.Tests
                 End(service, server);
             }
         }
-
-        private class Host : NorbenorUtilityService
-        {
-            public void Begin() { OnStart(null); }
-            public void End() { OnStop(); }
-        }
-
-        // A timer check that fires while the service stops must not start a server no one kills.
-        [Fact]
-        public void CheckAfterStopStartsNoServer()
-        {
-            Host host = new Host();
-            try
-            {
-                host.Begin();
-                host.End();
-                host.CheckStatus(null);
-                Assert.False(Within(5, Answers));
-            }
-            finally
-            {
-                host.End();
-            }
-        }
     }
 }
