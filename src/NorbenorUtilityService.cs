@@ -48,7 +48,7 @@ namespace ServiceWrapper
             if (runserver == null)
             {
                 runserver = startAppHelper(
-                    (Properties.Resources.runserverNames).Split(';'),
+                    Properties.Resources.runserverNames.Split(';'),
                     Properties.Resources.runserverArgs
                 );
             }
